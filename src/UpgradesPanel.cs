@@ -74,8 +74,8 @@ public class UpgradesPanel : MonoBehaviour
         int energyLevel = UpgradeManager.Instance.GetEnergyUpgradeLevel();
         int energyCost = PriceManager.Instance.GetEnergyUpgradePrice(energyLevel + 1);
         float horseEnergy = UpgradeManager.Instance.GetEnergyValue();
-        energyUpgradeText.text = energyLevel < 4 ? $"Horse Max Energy: {horseEnergy} - Level: {energyLevel} - Cost: {energyCost} Denarii" : $"Horse Energy: {horseEnergy} - Level: Max";
-        energyUpgradeButton.interactable = energyLevel < 4 && CurrencyManager.Instance.GetDenarii() >= energyCost;
+        energyUpgradeText.text = energyLevel < 5 ? $"Horse Max Energy: {horseEnergy} - Level: {energyLevel} - Cost: {energyCost} Denarii" : $"Horse Energy: {horseEnergy} - Level: Max";
+        energyUpgradeButton.interactable = energyLevel < 5 && CurrencyManager.Instance.GetDenarii() >= energyCost;
         
         // Wheels Upgrade
         int wheelsLevel = UpgradeManager.Instance.GetWheelsUpgradeLevel();
