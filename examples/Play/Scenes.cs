@@ -231,7 +231,8 @@ public static class Scenes
         confirmation.SetActive(false);
 
         // A flat terrain from x -100 to 100 and z -50 to 2550, long enough for 240 s at speed 10, with 2-unit alphamap cells: the road
-        // (layer 1) runs along x = 0 and a ford (layer 2, water) crosses it at z 40 to 50.
+        // (layer 1) runs along x = 0, with a pond (layer 2, water) on its left, at x -30 to -8 and z -10
+        // to 30.
         var terrain = Make("Terrain", null, new Vector3(-100f, 0f, -50f), typeof(Terrain)).GetComponent<Terrain>();
         terrain.terrainData = new TerrainData { size = new Vector3(200f, 50f, 2600f) };
         var alphamaps = new float[1300, 100, 3];
@@ -240,8 +241,8 @@ public static class Scenes
             for (int x = 0; x < 100; x++)
             {
                 float worldX = x * 2f - 99f, worldZ = z * 2f - 49f;
-                bool ford = worldZ > 40f && worldZ < 50f && Math.Abs(worldX) < 20f;
-                alphamaps[z, x, ford ? 2 : Math.Abs(worldX) < 6f ? 1 : 0] = 1f;
+                bool pond = worldX > -30f && worldX < -8f && worldZ > -10f && worldZ < 30f;
+                alphamaps[z, x, pond ? 2 : Math.Abs(worldX) < 6f ? 1 : 0] = 1f;
             }
         }
         terrain.terrainData.SetAlphamaps(0, 0, alphamaps);
@@ -288,7 +289,7 @@ public static class Scenes
         Set(wagonController, "wagonHitSound", Clip("WagonHit"));
 
         Make("VerutaStack", null, new Vector3(0f, 0f, 20f), typeof(VerutaStack), typeof(Collider)).GetComponent<Collider>().isTrigger = true;
-        var water = Make("Water", null, new Vector3(0f, 0f, 45f), typeof(Collider));
+        var water = Make("Water", null, new Vector3(-19f, 0f, 10f), typeof(Collider));
         water.layer = LayerMask.NameToLayer("Water");
         water.GetComponent<Collider>().isTrigger = true;
         Make("Bridge", null, new Vector3(0f, 0f, 200f), typeof(Collider)).tag = "Bridge";
