@@ -26,19 +26,11 @@ namespace UnityEngine
         public static bool operator !=(Object a, Object b) => !(a == b);
         public override bool Equals(object other) => other is Object o && this == o;
         public override int GetHashCode() => base.GetHashCode();
-        public override string ToString() => name;
 
-        public static GameObject Instantiate(GameObject original, Transform parent)
-        {
-            GameObject copy = Host.Clone(original, parent);
-            return copy;
-        }
+        public static GameObject Instantiate(GameObject original, Transform parent) => Host.Clone(original, parent);
 
-        public static GameObject Instantiate(GameObject original, Vector3 position, Quaternion rotation, Transform parent = null)
-        {
-            GameObject copy = Host.Clone(original, parent, position, rotation);
-            return copy;
-        }
+        public static GameObject Instantiate(GameObject original, Vector3 position, Quaternion rotation, Transform parent = null) =>
+            Host.Clone(original, parent, position, rotation);
 
         public static void Destroy(Object obj) => Host.Destroy(obj, 0f);
         public static void Destroy(Object obj, float t) => Host.Destroy(obj, t);
@@ -168,8 +160,6 @@ namespace UnityEngine
 
         public Transform parent { get => parentTransform; set => SetParent(value); }
         public Transform root => parentTransform is null ? this : parentTransform.root;
-        public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
 
         public void SetParent(Transform newParent, bool worldPositionStays = true)
         {
