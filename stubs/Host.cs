@@ -113,9 +113,9 @@ namespace UnityEngine
             Collider[] ac = a.components.OfType<Collider>().Where(c => c.enabled).ToArray();
             Collider[] bc = b.components.OfType<Collider>().Where(c => c.enabled).ToArray();
             var pairs = ac.SelectMany(x => bc.Select(y => (x, y))).ToList();
-            if (pairs.Any(p => p.x.isTrigger || p.y.isTrigger))
+            var (x, y) = pairs.FirstOrDefault(p => p.x.isTrigger || p.y.isTrigger);
+            if (x != null)
             {
-                var (x, y) = pairs.First(p => p.x.isTrigger || p.y.isTrigger);
                 string message = enter ? "OnTriggerEnter" : "OnTriggerExit";
                 SendAll(a, message, y);
                 SendAll(b, message, x);
