@@ -218,7 +218,7 @@ namespace UnityEngine
         public bool loop { get; set; }
         public float pitch { get; set; } = 1f;
         public bool isPlaying { get; private set; }
-        public void Play() => isPlaying = true;
+        public void Play() => isPlaying = clip != null;
         public void Stop() => isPlaying = false;
         public void PlayOneShot(AudioClip oneShot)
         {

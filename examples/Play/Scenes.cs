@@ -286,6 +286,7 @@ public static class Scenes
         Set(wagonController, "waypoints", new[] { Make("WagonPoint1", null, new Vector3(-8f, 0f, 170f)).transform, Make("WagonPoint2", null, new Vector3(8f, 0f, 170f)).transform });
         Set(wagonController, "horseAnimators", new[] { Make("WagonHorse1", wagon.transform, new Vector3(-1f, 0f, 2f), typeof(Animator)).GetComponent<Animator>(), Make("WagonHorse2", wagon.transform, new Vector3(1f, 0f, 2f), typeof(Animator)).GetComponent<Animator>() });
         Set(wagonController, "wagonSound", wagon.GetComponent<AudioSource>());
+        wagon.GetComponent<AudioSource>().clip = Clip("WagonRolling");
         Set(wagonController, "wagonHitSound", Clip("WagonHit"));
 
         Make("VerutaStack", null, new Vector3(0f, 0f, 20f), typeof(VerutaStack), typeof(Collider)).GetComponent<Collider>().isTrigger = true;
