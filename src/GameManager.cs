@@ -155,7 +155,7 @@ public class GameManager : MonoBehaviour
         StartCoroutine(FadeAndReturn(feedbackText, DISPLAY_DURATION));
     }
 
-    private IEnumerator FadeAndReturn(TMP_Text text, float duration)
+    public IEnumerator FadeAndReturn(TMP_Text text, float duration)
     {
         float elapsed = 0f;
         while (elapsed < duration)

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
-using System.Collections;
 using TMPro;
 
 /// <summary>
@@ -130,30 +129,18 @@ public class HUDManager : MonoBehaviour
 
     /// <summary>
     /// Each message takes a pooled text placed below the ones already showing, fades over unscaled
-    /// time so it also runs while time is frozen, and then goes back to the pool.
+    /// time (GameManager's fade) so it also runs while time is frozen, and then goes back to the pool.
     /// </summary>
     private void ShowBoostMessage(string message)
     {
-        if (poolManager == null) return;
+        if (poolManager == null || gameManager == null) return;
         TMP_Text text = poolManager.GetBoostText();
         text.text = message;
         text.color = Color.white;
         text.fontSize = 36f;
         text.fontStyle = FontStyles.Normal;
         text.rectTransform.anchoredPosition3D = new Vector3(0f, 200f - BOOST_MESSAGE_SPACING * (poolManager.GetActiveBoostCount() - 1), 0f);
-        StartCoroutine(FadeBoostMessage(text));
-    }
-
-    private IEnumerator FadeBoostMessage(TMP_Text text)
-    {
-        float elapsed = 0f;
-        while (elapsed < BOOST_MESSAGE_DURATION)
-        {
-            elapsed += Time.unscaledDeltaTime;
-            text.alpha = Mathf.Lerp(1f, 0f, elapsed / BOOST_MESSAGE_DURATION);
-            yield return null;
-        }
-        poolManager.ReturnText(text);
+        StartCoroutine(gameManager.FadeAndReturn(text, BOOST_MESSAGE_DURATION));
     }
 
     public void UseWheel()
