@@ -12,16 +12,18 @@ public class GameManager : MonoBehaviour
     private MessagePoolManager poolManager;
     private bool isRaceEnded;
     private AudioSource playerAudioSource; // Reference to player's AudioSource
+    private static GameManager instance; // The copy that woke first
 
     void Awake()
     {
-        // Extra copies destroy themselves before loading saved totals. During this frame the
-        // Destroy has not happened yet, so the count still includes the copy being removed.
-        if (FindObjectsByType<GameManager>(FindObjectsSortMode.None).Length > 1)
+        // Extra copies destroy themselves before loading saved totals. The first copy to wake is
+        // kept, so two copies waking in the same frame don't both remove themselves.
+        if (instance != null && instance != this)
         {
             Destroy(gameObject);
             return;
         }
+        instance = this;
         // Lifetime total persists across sessions through PlayerPrefs. Run total always starts at
         // zero.
         totalGravitas = PlayerPrefs.GetInt("TotalGravitas", 0);

@@ -298,6 +298,13 @@ public class RaceTests : GameTest
         Assert.DoesNotContain("+50 Gravitas", Run("wait 2"));
 
         Assert.Contains("Gravitas: 50\nDenarii: 0", Run("key Escape", "click PauseMainMenu", "click Confirm", "wait 1"));
+
+        // A scene that holds two GameManagers keeps one of them.
+        var build = typeof(Scenes).GetMethod("BuildViaLatina", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+        Host.RegisterScene("ViaLatina", () => { build.Invoke(null, null); new GameObject("GameManager", typeof(GameManager)); });
+        StartRace();
+        Assert.Contains("+50 Gravitas", Run("touch Arch1"));
+        Assert.Single(Object.FindObjectsByType<GameManager>(FindObjectsSortMode.None));
     }
 
     [Fact]
