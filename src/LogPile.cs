@@ -64,9 +64,6 @@ public class LogPile : MonoBehaviour
                 if (raceManager != null)
                 {
                     raceManager.ReduceChariotHP(25, true);
-                    // Gravitas is awarded only when raceManager is set, and gameManager is not
-                    // null-checked on this path.
-                    gameManager.AddAirborneGravitas(50);
                 }
                 else
                 {

@@ -212,6 +212,7 @@ public class RaceTests : GameTest
         Run("hold W 100");
         screen = Run("touch LogPile");
         Assert.Contains("HP: 50", screen);
+        Assert.Contains("Gravitas: 0", screen);
         Assert.Contains("Speed: 15.0", screen);
         Assert.Null(GameObject.Find("LogPile"));
 
