@@ -359,7 +359,7 @@ public class PlayerMovement : MonoBehaviour
         }
         else if (isOffRoad)
         {
-            targetSpeed = minSpeed * offRoadSpeedMultiplier;
+            targetSpeed = maxSpeed * offRoadSpeedMultiplier;
         }
         else
         {
@@ -771,6 +771,11 @@ public class PlayerMovement : MonoBehaviour
         isEnergyDepleted = false;
         isSlowingDown = false;
         energyDepletedTimer = 0f;
+        if (horsesRestingMessage != null)
+        {
+            gameManager.GetMessagePoolManager().ReturnText(horsesRestingMessage);
+            horsesRestingMessage = null;
+        }
         effectiveMaxSpeed = maxSpeed;
         currentSpeed = baseSpeed;
         rb.linearVelocity = Vector3.zero;

@@ -20,6 +20,7 @@ public class RaceTests : GameTest
         Assert.DoesNotContain("Off road", Run("steer 1 30"));
         Assert.Equal(90f, Player.transform.eulerAngles.y, 0.1f);
         Assert.Contains("Off road! Back to the road within", Run("wait 200"));
+        Assert.Contains("Speed: 12.0", Run("wait 100"));
     }
 
     [Fact]
