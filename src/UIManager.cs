@@ -400,13 +400,13 @@ public class UIManager : MonoBehaviour
 
     private void Update()
     {
-        // R resets everything, F adds currency and U unlocks chariot skin 2, in any build and on
-        // any panel, because these checks run every frame.
-        if (Input.GetKeyDown(KeyCode.R))
+        // R resets everything, F adds currency and U unlocks chariot skin 2, on any panel, because
+        // these checks run every frame. They are debug keys: a released build ignores them.
+        if (Debug.isDebugBuild && Input.GetKeyDown(KeyCode.R))
         {
             ResetAll();
         }
-        if (Input.GetKeyDown(KeyCode.F))
+        if (Debug.isDebugBuild && Input.GetKeyDown(KeyCode.F))
         {
             CurrencyManager.Instance.DebugAddCurrency();
             UpdateCurrencyUI();
@@ -415,7 +415,7 @@ public class UIManager : MonoBehaviour
                 upgradesPanel.UpdateUI();
             }
         }
-        if (Input.GetKeyDown(KeyCode.U))
+        if (Debug.isDebugBuild && Input.GetKeyDown(KeyCode.U))
         {
             CosmeticsManager.Instance.UnlockCosmetic("chariot", 2);
             // The buttons are refreshed only while the chariot panel is visible. Otherwise they

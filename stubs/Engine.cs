@@ -69,6 +69,8 @@ namespace UnityEngine
 
     public static class Debug
     {
+        // The host runs the scripts as the editor's play mode does, which counts as a debug build.
+        public static bool isDebugBuild => true;
         public static void Log(object message) => Console.Error.WriteLine(message);
         public static void LogWarning(object message) => Console.Error.WriteLine("Warning: " + message);
         public static void LogError(object message) => Console.Error.WriteLine("Error: " + message);
