@@ -67,7 +67,7 @@ public class UpgradeManager : MonoBehaviour
     /// <summary>
     /// The price is for the next level. At level 0 this asks PriceManager for level 1.
     /// </summary>
-    public int GetAppleUpgradeCost() { int appleLevel = appleUpgradeLevel + 1; return PriceManager.Instance.GetAppleUpgradePrice(appleLevel); }
+    public int GetAppleUpgradeCost() => PriceManager.Instance.GetAppleUpgradePrice(appleUpgradeLevel + 1);
 
     // Energy Upgrade Methods (Horse Energy)
     public float GetEnergyValue() => horseEnergyLevels[energyUpgradeLevel];
@@ -86,7 +86,7 @@ public class UpgradeManager : MonoBehaviour
         }
     }
     public int GetEnergyUpgradeLevel() => energyUpgradeLevel;
-    public int GetEnergyUpgradeCost() { int energyLevel = energyUpgradeLevel + 1; return PriceManager.Instance.GetEnergyUpgradePrice(energyLevel); }
+    public int GetEnergyUpgradeCost() => PriceManager.Instance.GetEnergyUpgradePrice(energyUpgradeLevel + 1);
 
     // Wheels Upgrade Methods
     public int GetWheelsRepairValue() => wheelsRepairLevels[wheelsUpgradeLevel];
@@ -105,7 +105,7 @@ public class UpgradeManager : MonoBehaviour
         }
     }
     public int GetWheelsUpgradeLevel() => wheelsUpgradeLevel;
-    public int GetWheelsUpgradeCost() { int wheelsLevel = wheelsUpgradeLevel + 1; return PriceManager.Instance.GetWheelsUpgradePrice(wheelsLevel); }
+    public int GetWheelsUpgradeCost() => PriceManager.Instance.GetWheelsUpgradePrice(wheelsUpgradeLevel + 1);
 
     // Nitroats Upgrade Methods
     public float GetNitroatsDuration() => nitroatsDurationLevels[nitroatsUpgradeLevel];
@@ -124,7 +124,7 @@ public class UpgradeManager : MonoBehaviour
         }
     }
     public int GetNitroatsUpgradeLevel() => nitroatsUpgradeLevel;
-    public int GetNitroatsUpgradeCost() { int nitroatsLevel = nitroatsUpgradeLevel + 1; return PriceManager.Instance.GetNitroatsUpgradePrice(nitroatsLevel); }
+    public int GetNitroatsUpgradeCost() => PriceManager.Instance.GetNitroatsUpgradePrice(nitroatsUpgradeLevel + 1);
 
     // Veruta Upgrade Methods
     public int GetVerutaCount() => verutaCountLevels[verutaUpgradeLevel];
@@ -143,7 +143,7 @@ public class UpgradeManager : MonoBehaviour
         }
     }
     public int GetVerutaUpgradeLevel() => verutaUpgradeLevel;
-    public int GetVerutaUpgradeCost() { int verutaLevel = verutaUpgradeLevel + 1; return PriceManager.Instance.GetVerutaUpgradePrice(verutaLevel); }
+    public int GetVerutaUpgradeCost() => PriceManager.Instance.GetVerutaUpgradePrice(verutaUpgradeLevel + 1);
 
     /// <summary>
     /// Sets every level back to 0 and persists the result at once.
