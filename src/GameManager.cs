@@ -100,7 +100,7 @@ public class GameManager : MonoBehaviour
         // Formula drops the base by one point per second since the last arch, never below 10.
         // Example: base 50 after 12.7 seconds gives floor(37.3) = 37, and after 45 seconds it
         // clamps to 10. Exactly zero seconds skips the formula and pays the full base.
-        int gravitasGained = timeSinceLastArch == 0f ? baseGravitas : Mathf.Max(10, Mathf.FloorToInt(baseGravitas - timeSinceLastArch * 1f));
+        int gravitasGained = timeSinceLastArch == 0f ? baseGravitas : Mathf.Max(10, Mathf.FloorToInt(baseGravitas - timeSinceLastArch));
         totalGravitas += gravitasGained;
         runGravitas += gravitasGained;
         PlayerPrefs.SetInt("TotalGravitas", totalGravitas);
@@ -135,7 +135,7 @@ public class GameManager : MonoBehaviour
         {
             // Must stay in step with the formula in AddArchGravitas, or the shown reward will
             // differ from the one paid.
-            return Mathf.Max(10, Mathf.FloorToInt(baseGravitas - timeSinceLastArch * 1f));
+            return Mathf.Max(10, Mathf.FloorToInt(baseGravitas - timeSinceLastArch));
         }
         return baseGravitas;
     }
