@@ -47,7 +47,7 @@ public class PlayerMovement : MonoBehaviour
     private int airborneGravitasTotal = 0;
     private int airborneHPDamageTotal = 0;
     private const float GRAVITAS_INTERVAL = 0.2f;
-    private const float GRAVITAS_PER_INTERVAL = 2f;
+    private const int GRAVITAS_PER_INTERVAL = 2;
     private GameManager gameManager;
     [SerializeField] private ParticleSystem landingDust;
     [SerializeField] private ParticleSystem nitroFlameRight;
@@ -470,12 +470,12 @@ public class PlayerMovement : MonoBehaviour
                     // never applies and the timer keeps growing until landing resets it.
                     return;
                 }
-                airborneGravitasTotal += (int)GRAVITAS_PER_INTERVAL;
-                airborneHPDamageTotal += (int)GRAVITAS_PER_INTERVAL;
-                gameManager.AddAirborneGravitas((int)GRAVITAS_PER_INTERVAL);
+                airborneGravitasTotal += GRAVITAS_PER_INTERVAL;
+                airborneHPDamageTotal += GRAVITAS_PER_INTERVAL;
+                gameManager.AddAirborneGravitas(GRAVITAS_PER_INTERVAL);
                 if (raceManager != null)
                 {
-                    raceManager.ReduceChariotHP((int)GRAVITAS_PER_INTERVAL, false);
+                    raceManager.ReduceChariotHP(GRAVITAS_PER_INTERVAL, false);
                 }
                 gravitasTimer -= GRAVITAS_INTERVAL;
             }
